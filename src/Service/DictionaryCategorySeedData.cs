@@ -1,0 +1,6 @@
+namespace RenneVik.Dictionary.Service;
+
+public class DictionaryCategorySeedData : IEntitySeedData<DictionaryCategory>
+{
+    public IEnumerable<DictionaryCategory> HasData() => [];
+}

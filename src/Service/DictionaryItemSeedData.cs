@@ -1,0 +1,6 @@
+namespace RenneVik.Dictionary.Service;
+
+public class DictionaryItemSeedData : IEntitySeedData<DictionaryItem>
+{
+    public IEnumerable<DictionaryItem> HasData() => [];
+}
