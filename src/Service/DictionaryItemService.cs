@@ -187,7 +187,7 @@ public class DictionaryItemService : BaseService, IDictionaryItemService
             }
         }
 
-        if (result is { SyncStatus: SyncStatus.Succeeded } && !string.IsNullOrWhiteSpace(request.ResultEventId))
+        if (result is { SyncStatus: SyncStatus.Success } && !string.IsNullOrWhiteSpace(request.ResultEventId))
         {
             await MessageCenter.PublishSyncResultAsync(request.ResultEventId, result, cancellationToken);
             return true;

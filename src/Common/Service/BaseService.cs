@@ -1,0 +1,12 @@
+namespace RenneVik.Service;
+
+/// <summary>
+/// 服务基类，作为动态 API 控制器对外提供接口
+/// </summary>
+public abstract class BaseService(IServiceProvider provider) : IDynamicApiController
+{
+    /// <summary>
+    /// 服务提供者
+    /// </summary>
+    protected IServiceProvider Provider { get; } = provider;
+}
