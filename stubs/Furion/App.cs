@@ -14,9 +14,9 @@ namespace Furion
 {
     public static class App
     {
-        /// <summary>The public types of the application's own assemblies.</summary>
+        /// <summary>The public types of the application's own assemblies (its projects, less these stand-ins).</summary>
         public static IEnumerable<Type> EffectiveTypes { get; } = DependencyContext.Default!.RuntimeLibraries
-            .Where(library => library.Type == "project")
+            .Where(library => library.Type == "project" && library.Name != typeof(App).Assembly.GetName().Name)
             .SelectMany(library => Assembly.Load(new AssemblyName(library.Name)).GetExportedTypes())
             .ToList();
 

@@ -3,10 +3,9 @@ namespace RenneVik.Service;
 /// <summary>
 /// 服务基类，作为动态 API 控制器对外提供接口
 /// </summary>
-public abstract class BaseService(IServiceProvider provider) : IDynamicApiController
+public abstract class BaseService : IDynamicApiController
 {
-    /// <summary>
-    /// 服务提供者
-    /// </summary>
-    protected IServiceProvider Provider { get; } = provider;
+    protected BaseService(IServiceProvider provider)
+    {
+    }
 }
