@@ -3,7 +3,6 @@
 // api/{Module}/{class name less "Service"}/{ApiDescriptionSettings.Name, else the method name less its verb and "Async"}.
 using System.Reflection;
 using System.Text.RegularExpressions;
-using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ActionConstraints;
 using Microsoft.AspNetCore.Mvc.ApplicationModels;
@@ -47,15 +46,12 @@ internal sealed partial class DynamicApiConvention : IApplicationModelConvention
                 var actionName = method.GetCustomAttribute<ApiDescriptionSettingsAttribute>()?.Name
                                  ?? Regex.Replace(method.Name, "^(Get|Post|Add|Create|Update|Delete|Remove)|Async$", "");
                 var verbs = action.Attributes.OfType<IActionHttpMethodProvider>().SelectMany(a => a.HttpMethods).ToList();
+                var inferred = verbs.Count == 0;
+                if (inferred) verbs.Add(method.Name.StartsWith("Get") ? "GET" : "POST");
                 foreach (var selector in action.Selectors)
                 {
                     selector.AttributeRouteModel = new AttributeRouteModel(new RouteAttribute($"api/{module}/{name}/{Kebab(actionName)}".ToLowerInvariant()));
-                    if (verbs.Count == 0)
-                    {
-                        verbs.Add(method.Name.StartsWith("Get") ? "GET" : "POST");
-                        selector.ActionConstraints.Add(new HttpMethodActionConstraint(verbs));
-                        selector.EndpointMetadata.Add(new HttpMethodMetadata(verbs));
-                    }
+                    if (inferred) selector.ActionConstraints.Add(new HttpMethodActionConstraint(verbs));
                 }
                 foreach (var parameter in action.Parameters.Where(p => p.BindingInfo?.BindingSource is null && verbs.Contains("POST")
                                                                       && p.ParameterType.IsClass && p.ParameterType != typeof(string)))

@@ -63,14 +63,9 @@ public class SyncResult
     /// </summary>
     public SyncStatus SyncStatus { get; set; }
 
-    public static SyncResult Success(string? tableName, long id, long businessId) => new(tableName, id, businessId, SyncStatus.Success);
+    public static SyncResult Success(string? tableName, long id, long businessId) =>
+        new() { TableName = tableName, Id = id, BusinessId = businessId, SyncStatus = SyncStatus.Success };
 
-    public static SyncResult Fail(string? tableName, long id, long businessId) => new(tableName, id, businessId, SyncStatus.Fail);
-
-    public SyncResult()
-    {
-    }
-
-    private SyncResult(string? tableName, long id, long businessId, SyncStatus syncStatus) =>
-        (TableName, Id, BusinessId, SyncStatus) = (tableName, id, businessId, syncStatus);
+    public static SyncResult Fail(string? tableName, long id, long businessId) =>
+        new() { TableName = tableName, Id = id, BusinessId = businessId, SyncStatus = SyncStatus.Fail };
 }
