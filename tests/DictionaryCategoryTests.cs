@@ -13,7 +13,8 @@ public class DictionaryCategoryTests(AppFixture app) : ApiTest(app)
     {
         await using var connection = new NpgsqlConnection(AppFixture.ConnectionString);
         await connection.OpenAsync();
-        var tables = new NpgsqlCommand("SELECT count(*) FROM information_schema.tables WHERE table_name IN ('DictionaryCategory', 'DictionaryItem')", connection);
+        var tables = new NpgsqlCommand("SELECT count(*) FROM information_schema.tables WHERE table_name = ANY(@names)", connection);
+        tables.Parameters.AddWithValue("names", new[] { "DictionaryCategory", "DictionaryItem" });
         Assert.Equal(2L, await tables.ExecuteScalarAsync());
         Assert.Equal(JsonValueKind.Array, (await Get("dictionary-category/all")).ValueKind);
     }
