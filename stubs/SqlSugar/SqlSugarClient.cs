@@ -116,7 +116,7 @@ public class QueryFilterProvider
     {
         var row = Expression.Parameter(typeof(T), "row");
         var conditions = _filters.Where(f => f.Parameters[0].Type.IsAssignableFrom(typeof(T)))
-            .Select(f => Rebinder.Replace(f.Body, f.Parameters[0], Expression.Convert(row, f.Parameters[0].Type)))
+            .Select(f => Rebinder.Bind(f.Body, f.Parameters, Expression.Convert(row, f.Parameters[0].Type)))
             .ToList();
         return conditions.Count == 0 ? null : Expression.Lambda<Func<T, bool>>(conditions.Aggregate(Expression.AndAlso), row);
     }
@@ -162,5 +162,7 @@ internal sealed class Rebinder(Func<Expression, Expression?> map) : ExpressionVi
 {
     public override Expression? Visit(Expression? node) => node is not null && map(node) is { } replaced ? replaced : base.Visit(node);
 
-    internal static Expression Replace(Expression body, Expression from, Expression to) => new Rebinder(e => e == from ? to : null).Visit(body)!;
+    /// <summary>The body with each of <paramref name="parameters"/> replaced by the argument at its place.</summary>
+    internal static Expression Bind(Expression body, IList<ParameterExpression> parameters, params Expression[] arguments) =>
+        new Rebinder(e => e is ParameterExpression p && parameters.IndexOf(p) is var i and >= 0 && i < arguments.Length ? arguments[i] : null).Visit(body)!;
 }

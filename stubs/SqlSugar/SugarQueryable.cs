@@ -51,8 +51,7 @@ public class Expressionable<T, T2>
 
     public Expressionable<T, T2> And(Expression<Func<T, T2, bool>> expression)
     {
-        var body = Rebinder.Replace(Rebinder.Replace(expression.Body, expression.Parameters[0], _expression.Parameters[0]),
-                                    expression.Parameters[1], _expression.Parameters[1]);
+        var body = Rebinder.Bind(expression.Body, expression.Parameters, [.. _expression.Parameters]);
         _expression = Expression.Lambda<Func<T, T2, bool>>(Expression.AndAlso(_expression.Body, body), _expression.Parameters);
         return this;
     }
@@ -108,9 +107,10 @@ public class SugarQueryable<T> : ISugarQueryable<T>
             var ids = rows.Select(row => (long)key.GetValue(row)!).ToList();
             var children = await _db!.Queryable<TNav>().Where(c => ids.Contains(EF.Property<long>(c, foreignKey))).ToListAsync(cancellationToken);
             var column = typeof(TNav).GetProperty(foreignKey)!;
+            var byParent = children.ToLookup(c => column.GetValue(c));
             foreach (var row in rows)
             {
-                property.SetValue(row, children.Where(c => Equals(column.GetValue(c), key.GetValue(row))).ToList());
+                property.SetValue(row, byParent[key.GetValue(row)].ToList());
             }
         });
         return this;
@@ -175,8 +175,7 @@ public class SugarQueryable<T> : ISugarQueryable<T>
         var members = keys.Body is NewExpression n ? n.Arguments : [keys.Body];
         for (var i = 0; i < members.Count; i++)
         {
-            var member = members[i];
-            for (var p = 0; p < arguments.Length; p++) member = Rebinder.Replace(member, keys.Parameters[p], arguments[p]);
+            var member = Rebinder.Bind(members[i], keys.Parameters, arguments);
             query = query.Provider.CreateQuery<TSource>(Expression.Call(typeof(Queryable), i == 0 ? "OrderBy" : "ThenBy", [typeof(TSource), member.Type],
                                                                         query.Expression, Expression.Quote(Expression.Lambda(member, source))));
         }
@@ -203,9 +202,7 @@ public class SugarQueryable<T, T2>(IQueryable<JoinPair<T, T2>> query) : ISugarQu
 
     internal ISugarQueryable<T, T2> Where(LambdaExpression predicate, params Expression[] arguments)
     {
-        var body = predicate.Body;
-        for (var p = 0; p < arguments.Length; p++) body = Rebinder.Replace(body, predicate.Parameters[p], arguments[p]);
-        _query = _query.Where(Expression.Lambda<Func<JoinPair<T, T2>, bool>>(body, Pair));
+        _query = _query.Where(Expression.Lambda<Func<JoinPair<T, T2>, bool>>(Rebinder.Bind(predicate.Body, predicate.Parameters, arguments), Pair));
         return this;
     }
 
