@@ -48,6 +48,11 @@ public class DictionaryItemTests(AppFixture app) : ApiTest(app)
         Assert.Equal(P + "new", (await Get($"dictionary-item/get?id={itemId}")).GetProperty("name").GetString());
         await AssertError("B0043", HttpMethod.Post, "dictionary-item/set", new { categoryId = id, name = P + "2", code = P + "3" });
         await AssertError("B0043", HttpMethod.Post, "dictionary-item/set", new { id = itemId, categoryId = id, name = P + "3", code = P + "2" });
+        // a name or code is used only within its own category
+        var otherId = await AddCategory(P + "other");
+        Assert.True((await Post("dictionary-item/set", new { categoryId = otherId, name = P + "2", code = P + "2", value = "v" })).GetBoolean());
+        var otherItemId = await AddItem(otherId, P + "4");
+        Assert.True((await Post("dictionary-item/set", new { id = otherItemId, categoryId = otherId, name = P + "new", code = P, value = "v" })).GetBoolean());
     }
 
     [Fact]

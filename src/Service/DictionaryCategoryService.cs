@@ -100,7 +100,7 @@ public partial class DictionaryCategoryService : BaseService, IDictionaryCategor
     [DisplayName("设置系统字典类别启/禁用状态")]
     public virtual async Task<bool> SetStatusAsync(SetStatusDictionaryCategoryRequest request, CancellationToken cancellationToken = default)
     {
-        var result = true;
+        var result = false;
         var item = await _repository.AsQueryable().FirstAsync(x => x.Id == request.Id, cancellationToken);
         if (item.HasVal())
         {

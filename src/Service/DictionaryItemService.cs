@@ -132,7 +132,7 @@ public class DictionaryItemService : BaseService, IDictionaryItemService
     [DisplayName("设置系统字典值启/禁用状态")]
     public virtual async Task<bool> SetStatusAsync(SetStatusDictionaryItemRequest request, CancellationToken cancellationToken = default)
     {
-        var result = true;
+        var result = false;
         var entity = await _repository.AsQueryable().FirstAsync(x => x.Id == request!.Id, cancellationToken);
         if (entity.HasVal())
         {
@@ -233,7 +233,7 @@ public class DictionaryItemService : BaseService, IDictionaryItemService
     [DisplayName("获取系统字典值列表")]
     public virtual async Task<IEnumerable<DictionaryItemResponse>> GetListAsync([FromQuery] GetListByCategoryRequest request, CancellationToken cancellationToken = default)
     {
-        return await _repositoryCategory.AsQueryable().LeftJoin<DictionaryItem>((u, a) => u.Id == a.CategoryId)
+        return await _repositoryCategory.AsQueryable().InnerJoin<DictionaryItem>((u, a) => u.Id == a.CategoryId)
         .WhereIF(request != null && !string.IsNullOrWhiteSpace(request.Code), u => u.Code == request.Code)
         .WhereIF(request.IsDisabled.HasValue, (u, a) => a.IsDisabled == request.IsDisabled)
         .OrderBy((u, a) => new { a.Order, a.Code })
@@ -277,7 +277,7 @@ public class DictionaryItemService : BaseService, IDictionaryItemService
         var result = false;
         if (item.HasVal())
         {
-            var exists = await _repository.IsAnyAsync(x => x.Name == item.Name || x.Code == item.Code,
+            var exists = await _repository.IsAnyAsync(x => x.CategoryId == item.CategoryId && (x.Name == item.Name || x.Code == item.Code),
                cancellationToken);
             if (exists)
             {
@@ -312,7 +312,7 @@ public class DictionaryItemService : BaseService, IDictionaryItemService
         var result = false;
         if (item.HasVal())
         {
-            var exists = await _repository.IsAnyAsync(x => (x.Name == item.Name || x.Code == item.Code) && x.Id != item.Id,
+            var exists = await _repository.IsAnyAsync(x => x.CategoryId == item.CategoryId && (x.Name == item.Name || x.Code == item.Code) && x.Id != item.Id,
                cancellationToken);
             if (exists)
             {

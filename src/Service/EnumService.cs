@@ -108,7 +108,7 @@ public class EnumService : BaseService, IEnumService
         if(hs.Length > 0) describe = ((DescriptionAttribute[])hs)[0].Description;
         var tp = App.EffectiveTypes.FirstOrDefault(t => t.IsEnum
                                                         && t.IsDefined(typeof(DictionaryAttribute),true)
-                                                        && t.Name == type.Name);
+                                                        && t == type);
         return Task.FromResult(new EnumTypeResponse
         {
             //取描述信息

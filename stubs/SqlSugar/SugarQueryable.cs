@@ -16,7 +16,7 @@ public interface ISugarQueryable<T>
     ISugarQueryable<T> Skip(int count);
     ISugarQueryable<T> Take(int count);
     ISugarQueryable<T> Includes<TNav>(Expression<Func<T, IEnumerable<TNav>?>> navigation) where TNav : class, new();
-    ISugarQueryable<T, T2> LeftJoin<T2>(Expression<Func<T, T2, bool>> on) where T2 : class, new();
+    ISugarQueryable<T, T2> InnerJoin<T2>(Expression<Func<T, T2, bool>> on) where T2 : class, new();
     ISugarQueryable<TResult> Select<TResult>(Expression<Func<T, TResult>> selector);
     ISugarQueryable<TResult> Select<TResult>();
     Task<int> CountAsync(CancellationToken cancellationToken = default);
@@ -116,15 +116,14 @@ public class SugarQueryable<T> : ISugarQueryable<T>
         return this;
     }
 
-    public ISugarQueryable<T, T2> LeftJoin<T2>(Expression<Func<T, T2, bool>> on) where T2 : class, new()
+    public ISugarQueryable<T, T2> InnerJoin<T2>(Expression<Func<T, T2, bool>> on) where T2 : class, new()
     {
-        var matches = Expression.Call(typeof(Queryable), nameof(Queryable.Where), [typeof(T2)], _db!.Set<T2>().Expression,
+        // the joined table's filter is an ON condition, as SqlSugar adds it
+        var rows = _db!.QueryFilter.For<T2>() is { } filter ? _db.Set<T2>().Where(filter) : _db.Set<T2>();
+        var matches = Expression.Call(typeof(Queryable), nameof(Queryable.Where), [typeof(T2)], rows.Expression,
                                       Expression.Quote(Expression.Lambda<Func<T2, bool>>(on.Body, on.Parameters[1])));
-        var joined = Expression.Lambda<Func<T, IEnumerable<T2>>>(
-            Expression.Call(typeof(Queryable), nameof(Queryable.DefaultIfEmpty), [typeof(T2)], matches), on.Parameters[0]);
-        var query = new SugarQueryable<T, T2>(_query.SelectMany(joined, (t, t2) => new JoinPair<T, T2> { Left = t, Right = t2 }));
-        // the joined table's filter is a WHERE condition, as SqlSugar adds it
-        return _db.QueryFilter.For<T2>() is { } filter ? query.Where(filter, query.Right) : query;
+        var joined = Expression.Lambda<Func<T, IEnumerable<T2>>>(matches, on.Parameters[0]);
+        return new SugarQueryable<T, T2>(_query.SelectMany(joined, (t, t2) => new JoinPair<T, T2> { Left = t, Right = t2 }));
     }
 
     public ISugarQueryable<TResult> Select<TResult>(Expression<Func<T, TResult>> selector)
