@@ -58,13 +58,14 @@ public class SqlSugarClient : ISqlSugarClient
     public CodeFirstProvider CodeFirst { get; }
     public QueryFilterProvider QueryFilter { get; } = new();
 
-    public ISugarQueryable<T> Queryable<T>() where T : class, new()
+    public ISugarQueryable<T> Queryable<T>() where T : class, new() => new SugarQueryable<T>(this, Set<T>());
+
+    /// <summary>The table's rows that pass its query filter.</summary>
+    internal IQueryable<T> Set<T>() where T : class
     {
         IQueryable<T> query = Context.Set<T>().AsNoTracking();
-        return new SugarQueryable<T>(this, QueryFilter.For<T>() is { } filter ? query.Where(filter) : query);
+        return QueryFilter.For<T>() is { } filter ? query.Where(filter) : query;
     }
-
-    internal IQueryable<T> Set<T>() where T : class => Context.Set<T>();
 
     public IInsertable<T> Insertable<T>(List<T> rows) where T : class, new() => new Insertable<T>(this, rows);
     public IUpdateable<T> Updateable<T>(List<T> rows) where T : class, new() => new Updateable<T>(this, rows);

@@ -119,8 +119,7 @@ public class SugarQueryable<T> : ISugarQueryable<T>
     public ISugarQueryable<T, T2> InnerJoin<T2>(Expression<Func<T, T2, bool>> on) where T2 : class, new()
     {
         // the joined table's filter is an ON condition, as SqlSugar adds it
-        var rows = _db!.QueryFilter.For<T2>() is { } filter ? _db.Set<T2>().Where(filter) : _db.Set<T2>();
-        var matches = Expression.Call(typeof(Queryable), nameof(Queryable.Where), [typeof(T2)], rows.Expression,
+        var matches = Expression.Call(typeof(Queryable), nameof(Queryable.Where), [typeof(T2)], _db!.Set<T2>().Expression,
                                       Expression.Quote(Expression.Lambda<Func<T2, bool>>(on.Body, on.Parameters[1])));
         var joined = Expression.Lambda<Func<T, IEnumerable<T2>>>(matches, on.Parameters[0]);
         return new SugarQueryable<T, T2>(_query.SelectMany(joined, (t, t2) => new JoinPair<T, T2> { Left = t, Right = t2 }));
@@ -191,15 +190,15 @@ public class JoinPair<T, T2>
 public class SugarQueryable<T, T2>(IQueryable<JoinPair<T, T2>> query) : ISugarQueryable<T, T2>
 {
     private static readonly ParameterExpression Pair = Expression.Parameter(typeof(JoinPair<T, T2>), "pair");
-    internal readonly Expression Left = Expression.Property(Pair, nameof(JoinPair<T, T2>.Left));
-    internal readonly Expression Right = Expression.Property(Pair, nameof(JoinPair<T, T2>.Right));
+    private readonly Expression Left = Expression.Property(Pair, nameof(JoinPair<T, T2>.Left));
+    private readonly Expression Right = Expression.Property(Pair, nameof(JoinPair<T, T2>.Right));
     private IQueryable<JoinPair<T, T2>> _query = query;
 
     public ISugarQueryable<T, T2> WhereIF(bool condition, Expression<Func<T, bool>> predicate) => condition ? Where(predicate, Left) : this;
 
     public ISugarQueryable<T, T2> WhereIF(bool condition, Expression<Func<T, T2, bool>> predicate) => condition ? Where(predicate, Left, Right) : this;
 
-    internal ISugarQueryable<T, T2> Where(LambdaExpression predicate, params Expression[] arguments)
+    private ISugarQueryable<T, T2> Where(LambdaExpression predicate, params Expression[] arguments)
     {
         _query = _query.Where(Expression.Lambda<Func<JoinPair<T, T2>, bool>>(Rebinder.Bind(predicate.Body, predicate.Parameters, arguments), Pair));
         return this;
