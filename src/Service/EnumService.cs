@@ -46,7 +46,7 @@ public class EnumService : BaseService, IEnumService
             assemblyNames = ["RenneVik."];
         }
         //和开发者框架 EnumUtility中查询的方法不同，不需要判断是否有description 特性
-        var tps = App.EffectiveTypes.Where(t => t.IsEnum
+        var enumTypes = App.EffectiveTypes.Where(t => t.IsEnum
                                                 && t.IsDefined(typeof(DictionaryAttribute),true)
                                                 && (assemblyNames.Contains(t.Assembly.GetName().Name) || assemblyNames.Any(name => t.Assembly.GetName().Name.Contains(name)))
                                                 && (t.GetCustomAttributes(typeof(ErrorCodeTypeAttribute), false).Length == 0))
@@ -56,7 +56,7 @@ public class EnumService : BaseService, IEnumService
         IList<EnumTypeResponse> result = [];
 
 
-        foreach (var type in tps)
+        foreach (var type in enumTypes)
         {
             result.Add(await GetEnumDescriptionAsync(type, cancellationToken));
         }
@@ -84,9 +84,9 @@ public class EnumService : BaseService, IEnumService
     public Task<IEnumerable<EnumEntity>> GetEnumDataListByFieldAsync([FromQuery] QueryEnumDataRequest request,
         CancellationToken cancellationToken = default)
     {
-        var tb = App.EffectiveTypes.FirstOrDefault(u => u.IsDefined(typeof(DictionaryAttribute), true)
+        var entityType = App.EffectiveTypes.FirstOrDefault(u => u.IsDefined(typeof(DictionaryAttribute), true)
                                                         && u.Name == request.EntityName) ?? throw Oops.Oh(ErrorCode.D2106);
-        var proInfo = tb.GetProperties().FirstOrDefault(u => u.Name == request.FieldName);
+        var proInfo = entityType.GetProperties().FirstOrDefault(u => u.Name == request.FieldName);
         if (proInfo?.PropertyType is not { IsEnum: true }) throw Oops.Oh(ErrorCode.D2105);
         return Task.FromResult(proInfo.PropertyType.EnumToList());
     }
@@ -104,11 +104,8 @@ public class EnumService : BaseService, IEnumService
         CancellationToken cancellationToken = default)
     {
         var describe = type.Name;
-        var hs = type.GetCustomAttributes(typeof(DescriptionAttribute), false);
-        if(hs.Length > 0) describe = ((DescriptionAttribute[])hs)[0].Description;
-        var tp = App.EffectiveTypes.FirstOrDefault(t => t.IsEnum
-                                                        && t.IsDefined(typeof(DictionaryAttribute),true)
-                                                        && t == type);
+        var descriptionAttributes = type.GetCustomAttributes(typeof(DescriptionAttribute), false);
+        if(descriptionAttributes.Length > 0) describe = ((DescriptionAttribute[])descriptionAttributes)[0].Description;
         return Task.FromResult(new EnumTypeResponse
         {
             //取描述信息
@@ -116,7 +113,7 @@ public class EnumService : BaseService, IEnumService
             //传类型名
             TypeName = type.Name,
             TypeRemark = describe,
-            EnumEntities = (tp??type).EnumToList()
+            EnumEntities = type.EnumToList()
         });
     }
 
@@ -261,9 +258,8 @@ public class EnumService : BaseService, IEnumService
 
         foreach (var enumType in updatedEnumType)
         {
-            if (!categories.TryGetValue(enumType.TypeName, out DictionaryCategory? category)) continue;
+            if (!categories.TryGetValue(enumType.TypeName, out DictionaryCategory? updatedCategory)) continue;
             // 获取需要更新的字典类型
-            var updatedCategory = category;
             updatedCategory.Name = enumType.TypeDescribe;
             updatedCategory.Notes = enumType.TypeRemark;
             updatedCategories.Add(updatedCategory);
