@@ -26,7 +26,7 @@ public partial class DictionaryCategoryService
         {
             return null;
         }
-        var result = item?.Adapt<DictionaryCategoryItemResponse>();
+        var result = item.Adapt<DictionaryCategoryItemResponse>();
         result.Children = item.Children.OrderBy(y => y.Order).ThenBy(y => y.Code).Select(y => y.Adapt<DictionaryCategoryItemResponse>());
         return result;
     }

@@ -206,7 +206,7 @@ public partial class DictionaryCategoryService : BaseService, IDictionaryCategor
             throw Oops.Oh(ErrorCode.D1000);
         }
         var result = false;
-        var item = request?.Adapt<DictionaryCategory>();
+        var item = request.Adapt<DictionaryCategory>();
         if (item.HasVal())
         {
             var exist = await _repository.IsAnyAsync(x => x.Name == item.Name || x.Code == item.Code, cancellationToken);
@@ -231,7 +231,7 @@ public partial class DictionaryCategoryService : BaseService, IDictionaryCategor
         {
             throw Oops.Oh(ErrorCode.D1000);
         }
-        var item = request?.Adapt<DictionaryCategory>();
+        var item = request.Adapt<DictionaryCategory>();
         var result = false;
         if (item.HasVal())
         {

@@ -97,7 +97,7 @@ public class DictionaryItemService : BaseService, IDictionaryItemService
     [DisplayName("获取单条系统字典值对象实例")]
     public virtual Task<DictionaryResponse> GetAsync([FromQuery] KeyDictionaryItemRequest request, CancellationToken cancellationToken = default)
     {
-        return _repository.AsQueryable().Where(x => x.Id == request!.Id).Select<DictionaryResponse>()
+        return _repository.AsQueryable().Where(x => x.Id == request.Id).Select<DictionaryResponse>()
             .FirstAsync(cancellationToken);
     }
 
@@ -133,10 +133,10 @@ public class DictionaryItemService : BaseService, IDictionaryItemService
     public virtual async Task<bool> SetStatusAsync(SetStatusDictionaryItemRequest request, CancellationToken cancellationToken = default)
     {
         var result = false;
-        var entity = await _repository.AsQueryable().FirstAsync(x => x.Id == request!.Id, cancellationToken);
+        var entity = await _repository.AsQueryable().FirstAsync(x => x.Id == request.Id, cancellationToken);
         if (entity.HasVal())
         {
-            var row = await _repository.AsUpdateable(entity).ReSetValue(x => x.IsDisabled = request!.IsDisabled)
+            var row = await _repository.AsUpdateable(entity).ReSetValue(x => x.IsDisabled = request.IsDisabled)
               .IgnoreColumns(true).ExecuteCommandAsync(cancellationToken);
             result = row > 0;
         }
@@ -212,7 +212,7 @@ public class DictionaryItemService : BaseService, IDictionaryItemService
             throw Oops.Oh(ErrorCode.Exception);
         }
 
-        var entity = await _repository.AsQueryable().FirstAsync(x => x.Id == request!.Id, cancellationToken);
+        var entity = await _repository.AsQueryable().FirstAsync(x => x.Id == request.Id, cancellationToken);
         if (!entity.HasVal())
         {
             throw Oops.Oh(ErrorCode.B0005);
